@@ -360,6 +360,11 @@ namespace SincImendes.DAL
             CONFIG_DAL cONFIG_DAL = new CONFIG_DAL(Dal_conexao);
             return cONFIG_DAL.atu_config(conf);
         }
+        public int reset_status()
+        {
+            CONFIG_DAL cONFIG_DAL = new CONFIG_DAL(Dal_conexao);
+            return cONFIG_DAL.reset_status();
+        }
         public void simulador()
         {
             TSLIMENDES_DAL tSLIMENDES_DAL = new TSLIMENDES_DAL(Dal_conexao);
