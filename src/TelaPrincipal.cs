@@ -38,6 +38,7 @@ namespace SincImendes
             painel.Controls.Add(txtSenha);
             Botao("Salvar", () =>
             {
+                if (func.cadastros.Count == 0) { return; }
                 func.cadastros[0].IMDUSER = txtUsuario.Text;
                 func.cadastros[0].IMDPASS = txtSenha.Text;
                 func.atualiza_config(func.cadastros[0]);

@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
@@ -21,9 +22,9 @@ public class Testes
     public Testes()
     {
         Program.telap = new TelaPrincipal();
-        func = new FUNC_DAL();
-        conexao = (string)typeof(FUNC_DAL).GetField("Dal_conexao", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(func);
+        conexao = (string)typeof(FUNC_DAL).GetField("Dal_conexao", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(new FUNC_DAL());
         Sql(File.ReadAllText(Path.Combine(Raiz, "src/schema.sql")));
+        func = new FUNC_DAL();
     }
 
     void Sql(string comando)
@@ -71,14 +72,22 @@ public class Testes
     public void Status_usa_a_senha_salva_nas_configuracoes()
     {
         Assert.Equal("CNPJ 11222333000181 - Mercado Exemplo Ltda: cliente ativo", func.status());
+        Sql("INSERT INTO tsc008a VALUES (2, 'Filial', '99888777000166', '3', '4711302', '', 'LR', '1', 'filial', 'errada')");
+        Assert.Equal("Login ou senha inválidos", new FUNC_DAL().status());
         func.cadastros[0].IMDPASS = "errada";
         Assert.Equal(1, func.atualiza_config(func.cadastros[0]));
         Assert.Equal("Login ou senha inválidos", func.status());
+        Sql("UPDATE tsc008a SET IMDPASS = ''");
+        TelaPrincipal tela = new TelaPrincipal();
+        tela.Show();
+        tela.Controls.OfType<FlowLayoutPanel>().Single().Controls.OfType<Button>().Single(b => b.Text == "Salvar").PerformClick();
+        tela.Close();
     }
 
     [Fact]
     public void Busca_grava_grupos_e_regras_e_reprocessar_volta_tudo()
     {
+        Sql("UPDATE TSLIMENDES SET codigo = 'ARROZ-1' WHERE codprod = 3");
         Assert.Equal(3, func.impostos_produtos_imendes());
         List<TSIMENDES_DTO> produtos = Produtos();
         Assert.Equal(new[] { 1, 1, 1, 2 }, produtos.Select(p => p.status));
@@ -135,6 +144,10 @@ public class Testes
     [Fact]
     public void Simulador_e_comparacao_confirmada_atualizam_os_produtos()
     {
+        IWebProxy proxy = WebRequest.DefaultWebProxy;
+        WebRequest.DefaultWebProxy = new SemRede();
+        try { func.simulador(); } finally { WebRequest.DefaultWebProxy = proxy; }
+        Assert.Contains(" - Simulador - ", Log().Last());
         func.simulador();
         Assert.Equal(new[] { 1, 1, 2, 2 }, Produtos().Select(p => p.status));
         List<COMPARACAO_DTO> lista = null;
@@ -161,4 +174,12 @@ public class Testes
         Assert.Null(func.DESCPRO(""));
         Assert.EndsWith("Descrição não informada", Log().Last());
     }
+}
+
+// a proxy that nothing listens on: every request to iMendes fails with no response
+class SemRede : IWebProxy
+{
+    public ICredentials Credentials { get; set; }
+    public Uri GetProxy(Uri destino) { return new Uri("http://localhost:1/"); }
+    public bool IsBypassed(Uri destino) { return false; }
 }

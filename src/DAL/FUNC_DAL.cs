@@ -66,7 +66,7 @@ namespace SincImendes.DAL
                     }
 
                     CONFIG_DAL cONFIG_DAL = new CONFIG_DAL(Dal_conexao);
-                    CONFIG_DTO cONFIG_DTO = cONFIG_DAL.select_config()[0];
+                    CONFIG_DTO cONFIG_DTO = cONFIG_DAL.select_config()[i];
                     iMPOSTOS_DTO_ENV.cabecalho = new IMPOSTOS_DTO_ENV.Cabecalho();
                     iMPOSTOS_DTO_ENV.cabecalho.cnpj = cONFIG_DTO.EMPCNPJ.ToString();
                     iMPOSTOS_DTO_ENV.cabecalho.cnae = cONFIG_DTO.CNAE;
@@ -152,7 +152,7 @@ namespace SincImendes.DAL
                 for (int i = 0; i < cadastros.Count(); i++)
                 {
                     CONFIG_DAL cONFIG_DAL = new CONFIG_DAL(Dal_conexao);
-                    CONFIG_DTO cONFIG_DTO = cONFIG_DAL.select_config()[0];
+                    CONFIG_DTO cONFIG_DTO = cONFIG_DAL.select_config()[i];
                     histEnvio_DTO.dados = cONFIG_DTO.EMPCNPJ.ToString();
                     DB_Util = new DB_Util();
                     result = iMENDES_DAL.Consulta_Operacoes(cONFIG_DTO.IMDUSER.ToString(), cONFIG_DTO.IMDPASS, histEnvio_DTO.nomeServico, DB_Util.ConverteObjectParaJSon(histEnvio_DTO));
@@ -189,7 +189,7 @@ namespace SincImendes.DAL
                 {
                     int num = 0;
                     CONFIG_DAL cONFIG_DAL = new CONFIG_DAL(Dal_conexao);
-                    CONFIG_DTO cONFIG_DTO = cONFIG_DAL.select_config()[0];
+                    CONFIG_DTO cONFIG_DTO = cONFIG_DAL.select_config()[i];
                     altEnvio_DTO.CNPJ = cONFIG_DTO.EMPCNPJ.ToString();
                     altEnvio_DTO.UF = "SP";
                     if (altEnvio_DTO.LIMITE != "0")
@@ -253,7 +253,7 @@ namespace SincImendes.DAL
                 for (int i = 0; i < cadastros.Count(); i++)
                 {
                     CONFIG_DAL cONFIG_DAL = new CONFIG_DAL(Dal_conexao);
-                    CONFIG_DTO cONFIG_DTO = cONFIG_DAL.select_config()[0];
+                    CONFIG_DTO cONFIG_DTO = cONFIG_DAL.select_config()[i];
                     rDEVENV_DTO.dados = new DadosDev_DTO();
                     rDEVENV_DTO.dados.cnpj = cONFIG_DTO.EMPCNPJ.ToString();
                     TSLIMENDES_DAL tSLIMENDES_DAL = new TSLIMENDES_DAL(Dal_conexao);
@@ -304,7 +304,7 @@ namespace SincImendes.DAL
                 for (int i = 0; i < cadastros.Count(); i++)
                 {
                     CONFIG_DAL cONFIG_DAL = new CONFIG_DAL(Dal_conexao);
-                    CONFIG_DTO cONFIG_DTO = cONFIG_DAL.select_config()[0];
+                    CONFIG_DTO cONFIG_DTO = cONFIG_DAL.select_config()[i];
                     RETORNO rETORNO = iMENDES_DAL.Status_Cliente(cONFIG_DTO.IMDUSER.ToString(), cONFIG_DTO.IMDPASS, cONFIG_DTO.EMPCNPJ);
                     if (rETORNO.ret != null)
                     {
@@ -339,7 +339,7 @@ namespace SincImendes.DAL
                 for (int i = 0; i < cadastros.Count(); i++)
                 {
                     CONFIG_DAL cONFIG_DAL = new CONFIG_DAL(Dal_conexao);
-                    CONFIG_DTO cONFIG_DTO = cONFIG_DAL.select_config()[0];
+                    CONFIG_DTO cONFIG_DTO = cONFIG_DAL.select_config()[i];
                     descEnvio_DTO.CNPJ = cONFIG_DTO.EMPCNPJ.ToString();
                     descEnvio_DTO.DESCRICAO = descricao;
                     descRetorno_DTO = iMENDES_DAL.Consulta_Operacoes(cONFIG_DTO.IMDUSER.ToString(), cONFIG_DTO.IMDPASS, descEnvio_DTO.nomeServico, DB_Util.ConverteObjectParaJSon(descEnvio_DTO));
@@ -376,7 +376,7 @@ namespace SincImendes.DAL
                 for (int i = 0; i < cadastros.Count(); i++)
                 {
                     CONFIG_DAL cONFIG_DAL = new CONFIG_DAL(Dal_conexao);
-                    CONFIG_DTO cONFIG_DTO = cONFIG_DAL.select_config()[0];
+                    CONFIG_DTO cONFIG_DTO = cONFIG_DAL.select_config()[i];
                     tSLIMENDES_DAL.simulador(cONFIG_DTO);
                 }
             }

@@ -37,7 +37,7 @@ namespace SincImendes.DAL
             }
             catch (WebException ex)
             {
-                if (ex.Response == null) { return JsonConvert.SerializeObject(new RETORNO { ExceptionMessage = ex.Message }); }
+                if (ex.Response == null) { return JsonConvert.SerializeObject(new { cabecalho = new STATUS_DTO { mensagem = ex.Message }, ExceptionMessage = ex.Message }); }
                 return new StreamReader(ex.Response.GetResponseStream()).ReadToEnd();
             }
         }

@@ -10,7 +10,7 @@ namespace SincImendes.DTO
         public string codigo { get; set; }
         public int codIMendes { get; set; }
         public string refeicao{ get{ if (string.IsNullOrEmpty(_refeicao)){ return "N"; } return _refeicao; } set { _refeicao = value; } }
-        public int tipoCodigo { get{ if (_tipoCodigo == 0) { int _saida = 0; if (long.Parse(codigo) < 1000000) { _saida = 1; } return _saida; } return _tipoCodigo; } set { _tipoCodigo = value; } }
+        public int tipoCodigo { get{ if (_tipoCodigo == 0) { int _saida = 0; if (!long.TryParse(codigo, out long _numero) || _numero < 1000000) { _saida = 1; } return _saida; } return _tipoCodigo; } set { _tipoCodigo = value; } }
         public string codigogp { get; set; }
         public string ncm { get; set; }
         public string cest { get; set; }
