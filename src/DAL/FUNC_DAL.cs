@@ -18,19 +18,19 @@ namespace SincImendes.DAL
 
         public FUNC_DAL()
         {
-            DB_Util dB_Util = new DB_Util();
-            System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
-            string value = ConfigurationManager.AppSettings["server"];
-            string value2 = dB_Util.DecodeBase64(ConfigurationManager.AppSettings["user"]);
-            string value3 = dB_Util.DecodeBase64(ConfigurationManager.AppSettings["pass"]);
-            string value4 = ConfigurationManager.AppSettings["db"];
-            string value5 = ConfigurationManager.AppSettings["port"];
-            stringBuilder.AppendFormat("server={0}; user id={1}; password={2}; pooling=false; convert zero datetime=True; database={3}; port={4}", value, value2, value3, value4, value5);
-            Dal_conexao = stringBuilder.ToString();
-            CONFIG_DAL cONFIG_DAL = new CONFIG_DAL(Dal_conexao);
-            if (cONFIG_DAL.Conexao_Aberta())
+            DB_Util util = new DB_Util();
+            System.Text.StringBuilder conexao = new System.Text.StringBuilder();
+            string servidor = ConfigurationManager.AppSettings["server"];
+            string usuario = util.DecodeBase64(ConfigurationManager.AppSettings["user"]);
+            string senha = util.DecodeBase64(ConfigurationManager.AppSettings["pass"]);
+            string banco = ConfigurationManager.AppSettings["db"];
+            string porta = ConfigurationManager.AppSettings["port"];
+            conexao.AppendFormat("server={0}; user id={1}; password={2}; pooling=false; convert zero datetime=True; database={3}; port={4}", servidor, usuario, senha, banco, porta);
+            Dal_conexao = conexao.ToString();
+            CONFIG_DAL configDal = new CONFIG_DAL(Dal_conexao);
+            if (configDal.Conexao_Aberta())
             {
-                cadastros = cONFIG_DAL.select_config();
+                cadastros = configDal.select_config();
 
                 if (cadastros.Count() > 0)
                 {
@@ -45,12 +45,12 @@ namespace SincImendes.DAL
 
         public int impostos_produtos_imendes(int status = 0)
         {
-            int val = 0;
+            int grupos = 0;
 
             DB_Util = new DB_Util();
-            List<IMPOSTOS_DTO_RET> list = new List<IMPOSTOS_DTO_RET>();
-            List<IMPOSTOS_DTO_ENV.Produto> list2 = new List<IMPOSTOS_DTO_ENV.Produto>();
-            IMPOSTOS_DTO_ENV iMPOSTOS_DTO_ENV = new IMPOSTOS_DTO_ENV();
+            List<IMPOSTOS_DTO_RET> retornos = new List<IMPOSTOS_DTO_RET>();
+            List<IMPOSTOS_DTO_ENV.Produto> produtos = new List<IMPOSTOS_DTO_ENV.Produto>();
+            IMPOSTOS_DTO_ENV envio = new IMPOSTOS_DTO_ENV();
             try
             {
                 for (int i = 0; i < cadastros.Count(); i++)
@@ -65,62 +65,62 @@ namespace SincImendes.DAL
                         DB_Util.gravalog("Buscando Impostos Alterados - Selecionando produtos");
                     }
 
-                    CONFIG_DAL cONFIG_DAL = new CONFIG_DAL(Dal_conexao);
-                    CONFIG_DTO cONFIG_DTO = cONFIG_DAL.select_config()[i];
-                    iMPOSTOS_DTO_ENV.cabecalho = new IMPOSTOS_DTO_ENV.Cabecalho();
-                    iMPOSTOS_DTO_ENV.cabecalho.cnpj = cONFIG_DTO.EMPCNPJ.ToString();
-                    iMPOSTOS_DTO_ENV.cabecalho.cnae = cONFIG_DTO.CNAE;
-                    iMPOSTOS_DTO_ENV.cabecalho.crt = int.Parse(cONFIG_DTO.CRT);
-                    iMPOSTOS_DTO_ENV.cabecalho.regimeEspecial = cONFIG_DTO.regexpimd;
-                    iMPOSTOS_DTO_ENV.cabecalho.regimeTrib = cONFIG_DTO.regtribimd;
-                    iMPOSTOS_DTO_ENV.cabecalho.contribuinte = int.Parse(cONFIG_DTO.contriimd);
-                    List<string> list3 = new List<string>();
-                    list3.Add("SP");
-                    iMPOSTOS_DTO_ENV.uf = list3;
-                    TSLIMENDES_DAL tSLIMENDES_DAL = new TSLIMENDES_DAL(Dal_conexao);
-                    list2 = tSLIMENDES_DAL.listprod_req(status);
+                    CONFIG_DAL configDal = new CONFIG_DAL(Dal_conexao);
+                    CONFIG_DTO config = configDal.select_config()[i];
+                    envio.cabecalho = new IMPOSTOS_DTO_ENV.Cabecalho();
+                    envio.cabecalho.cnpj = config.EMPCNPJ.ToString();
+                    envio.cabecalho.cnae = config.CNAE;
+                    envio.cabecalho.crt = int.Parse(config.CRT);
+                    envio.cabecalho.regimeEspecial = config.regexpimd;
+                    envio.cabecalho.regimeTrib = config.regtribimd;
+                    envio.cabecalho.contribuinte = int.Parse(config.contriimd);
+                    List<string> ufs = new List<string>();
+                    ufs.Add("SP");
+                    envio.uf = ufs;
+                    TSLIMENDES_DAL tslimendesDal = new TSLIMENDES_DAL(Dal_conexao);
+                    produtos = tslimendesDal.listprod_req(status);
                     if (status == 0)
                     {
-                        DB_Util.gravalog("Buscando Impostos - Produtos Selecionados: " + list2.Count().ToString() + " - Requisitando");
-                        tabela_log("Buscando Impostos - Produtos Selecionados: " + list2.Count().ToString() + " - Requisitando");
+                        DB_Util.gravalog("Buscando Impostos - Produtos Selecionados: " + produtos.Count().ToString() + " - Requisitando");
+                        tabela_log("Buscando Impostos - Produtos Selecionados: " + produtos.Count().ToString() + " - Requisitando");
                     }
                     else
                     {
-                        DB_Util.gravalog("Buscando Impostos Alterados - Produtos Selecionados: " + list2.Count().ToString() + " - Requisitando");
-                        tabela_log("Buscando Impostos Alterados - Produtos Selecionados: " + list2.Count().ToString() + " - Requisitando");
+                        DB_Util.gravalog("Buscando Impostos Alterados - Produtos Selecionados: " + produtos.Count().ToString() + " - Requisitando");
+                        tabela_log("Buscando Impostos Alterados - Produtos Selecionados: " + produtos.Count().ToString() + " - Requisitando");
                     }
 
-                    List<List<IMPOSTOS_DTO_ENV.Produto>> list4 = DB_Util.SplitList(list2, int.Parse(ConfigurationManager.AppSettings["limite"])).ToList();
-                    for (int j = 0; j < list4.Count; j++)
+                    List<List<IMPOSTOS_DTO_ENV.Produto>> partes = DB_Util.SplitList(produtos, int.Parse(ConfigurationManager.AppSettings["limite"])).ToList();
+                    for (int j = 0; j < partes.Count; j++)
                     {
-                        iMPOSTOS_DTO_ENV.produto = list4[j];
-                        IMENDES_DAL iMENDES_DAL = new IMENDES_DAL();
-                        IMPOSTOS_DTO_RET iMPOSTOS_DTO_RET = iMENDES_DAL.IMP_PROD(cONFIG_DTO.IMDUSER.ToString(), cONFIG_DTO.IMDPASS, DB_Util.ConverteObjectParaJSon(iMPOSTOS_DTO_ENV));
+                        envio.produto = partes[j];
+                        IMENDES_DAL imendesDal = new IMENDES_DAL();
+                        IMPOSTOS_DTO_RET retorno = imendesDal.IMP_PROD(config.IMDUSER.ToString(), config.IMDPASS, DB_Util.ConverteObjectParaJSon(envio));
 
-                        if (iMPOSTOS_DTO_RET.cabecalho.mensagem != "OK")
+                        if (retorno.cabecalho.mensagem != "OK")
                         {
                             if (status == 0)
                             {
-                                DB_Util.gravalog("Buscando Impostos - " + iMPOSTOS_DTO_RET.cabecalho.mensagem);
-                                tabela_log("Buscando Impostos - " + iMPOSTOS_DTO_RET.cabecalho.mensagem);
+                                DB_Util.gravalog("Buscando Impostos - " + retorno.cabecalho.mensagem);
+                                tabela_log("Buscando Impostos - " + retorno.cabecalho.mensagem);
                             }
                             else
                             {
-                                DB_Util.gravalog("Buscando Impostos Alterados - " + iMPOSTOS_DTO_RET.cabecalho.mensagem);
-                                tabela_log("Buscando Impostos Alterados - " + iMPOSTOS_DTO_RET.cabecalho.mensagem);
+                                DB_Util.gravalog("Buscando Impostos Alterados - " + retorno.cabecalho.mensagem);
+                                tabela_log("Buscando Impostos Alterados - " + retorno.cabecalho.mensagem);
                             }
                         }
                         else
                         {
-                            val += iMPOSTOS_DTO_RET.grupo.Count();
+                            grupos += retorno.grupo.Count();
                         }
 
-                        list.Add(iMPOSTOS_DTO_RET);
+                        retornos.Add(retorno);
                     }
                 }
 
-                TSLIMENDES_DAL tSLIMENDES_DAL2 = new TSLIMENDES_DAL(Dal_conexao);
-                tSLIMENDES_DAL2.atu_impostos(list, list2);
+                TSLIMENDES_DAL gravacaoDal = new TSLIMENDES_DAL(Dal_conexao);
+                gravacaoDal.atu_impostos(retornos, produtos);
             }
             catch (Exception ex)
             {
@@ -136,29 +136,29 @@ namespace SincImendes.DAL
                     tabela_log("!Buscando Impostos Alterados - " + ex.Message);
                 }
 
-                val = 0;
+                grupos = 0;
             }
 
-            return val;
+            return grupos;
         }
 
         public HistRetorno_DTO historico_imendes()
         {
             HistRetorno_DTO result = new HistRetorno_DTO();
-            HistEnvio_DTO histEnvio_DTO = new HistEnvio_DTO();
-            IMENDES_DAL iMENDES_DAL = new IMENDES_DAL();
+            HistEnvio_DTO envio = new HistEnvio_DTO();
+            IMENDES_DAL imendesDal = new IMENDES_DAL();
             try
             {
                 for (int i = 0; i < cadastros.Count(); i++)
                 {
-                    CONFIG_DAL cONFIG_DAL = new CONFIG_DAL(Dal_conexao);
-                    CONFIG_DTO cONFIG_DTO = cONFIG_DAL.select_config()[i];
-                    histEnvio_DTO.dados = cONFIG_DTO.EMPCNPJ.ToString();
+                    CONFIG_DAL configDal = new CONFIG_DAL(Dal_conexao);
+                    CONFIG_DTO config = configDal.select_config()[i];
+                    envio.dados = config.EMPCNPJ.ToString();
                     DB_Util = new DB_Util();
-                    result = iMENDES_DAL.Consulta_Operacoes(cONFIG_DTO.IMDUSER.ToString(), cONFIG_DTO.IMDPASS, histEnvio_DTO.nomeServico, DB_Util.ConverteObjectParaJSon(histEnvio_DTO));
-                    TSLIMENDES_DAL tSLIMENDES_DAL = new TSLIMENDES_DAL(Dal_conexao);
+                    result = imendesDal.Consulta_Operacoes(config.IMDUSER.ToString(), config.IMDPASS, envio.nomeServico, DB_Util.ConverteObjectParaJSon(envio));
+                    TSLIMENDES_DAL tslimendesDal = new TSLIMENDES_DAL(Dal_conexao);
                     DB_Util.gravalog("Histórico - Pendentes Devolvidos:" + result.resumo.produtosPendentes_Devolvidos.ToString());
-                    if (tSLIMENDES_DAL.atuliza_historico(result) > 0)
+                    if (tslimendesDal.atuliza_historico(result) > 0)
                     {
                         remove();
                     }
@@ -176,56 +176,56 @@ namespace SincImendes.DAL
 
         public List<AltRetorno_DTO> alterados_imendes()
         {
-            List<AltRetorno_DTO> list = new List<AltRetorno_DTO>();
-            AltRetorno_DTO altRetorno_DTO = new AltRetorno_DTO();
-            AltEnvio_DTO altEnvio_DTO = new AltEnvio_DTO();
+            List<AltRetorno_DTO> retornos = new List<AltRetorno_DTO>();
+            AltRetorno_DTO retorno = new AltRetorno_DTO();
+            AltEnvio_DTO envio = new AltEnvio_DTO();
             DB_Util = new DB_Util();
             DB_Util.gravalog("Verificando alterações de Impostos");
-            IMENDES_DAL iMENDES_DAL = new IMENDES_DAL();
+            IMENDES_DAL imendesDal = new IMENDES_DAL();
             try
             {
 
                 for (int i = 0; i < cadastros.Count(); i++)
                 {
-                    int num = 0;
-                    CONFIG_DAL cONFIG_DAL = new CONFIG_DAL(Dal_conexao);
-                    CONFIG_DTO cONFIG_DTO = cONFIG_DAL.select_config()[i];
-                    altEnvio_DTO.CNPJ = cONFIG_DTO.EMPCNPJ.ToString();
-                    altEnvio_DTO.UF = "SP";
-                    if (altEnvio_DTO.LIMITE != "0")
+                    int alteracoes = 0;
+                    CONFIG_DAL configDal = new CONFIG_DAL(Dal_conexao);
+                    CONFIG_DTO config = configDal.select_config()[i];
+                    envio.CNPJ = config.EMPCNPJ.ToString();
+                    envio.UF = "SP";
+                    if (envio.LIMITE != "0")
                     {
                         do
                         {
-                            altRetorno_DTO = iMENDES_DAL.Consulta_Operacoes(cONFIG_DTO.IMDUSER.ToString(), cONFIG_DTO.IMDPASS, altEnvio_DTO.nomeServico, DB_Util.ConverteObjectParaJSon(altEnvio_DTO));
-                            list.Add(altRetorno_DTO);
-                            if (altRetorno_DTO.cabecalho.mensagem != "OK")
+                            retorno = imendesDal.Consulta_Operacoes(config.IMDUSER.ToString(), config.IMDPASS, envio.nomeServico, DB_Util.ConverteObjectParaJSon(envio));
+                            retornos.Add(retorno);
+                            if (retorno.cabecalho.mensagem != "OK")
                             {
-                                DB_Util.gravalog(altRetorno_DTO.cabecalho.mensagem);
+                                DB_Util.gravalog(retorno.cabecalho.mensagem);
                             }
                         }
-                        while (altRetorno_DTO.cabecalho.produtosRetornados == int.Parse(altEnvio_DTO.LIMITE));
+                        while (retorno.cabecalho.produtosRetornados == int.Parse(envio.LIMITE));
 
                     }
                     else
                     {
 
-                        altRetorno_DTO = iMENDES_DAL.Consulta_Operacoes(cONFIG_DTO.IMDUSER.ToString(), cONFIG_DTO.IMDPASS, altEnvio_DTO.nomeServico, DB_Util.ConverteObjectParaJSon(altEnvio_DTO));
-                        list.Add(altRetorno_DTO);
-                        if (altRetorno_DTO.cabecalho.mensagem != "OK")
+                        retorno = imendesDal.Consulta_Operacoes(config.IMDUSER.ToString(), config.IMDPASS, envio.nomeServico, DB_Util.ConverteObjectParaJSon(envio));
+                        retornos.Add(retorno);
+                        if (retorno.cabecalho.mensagem != "OK")
                         {
-                            DB_Util.gravalog(altRetorno_DTO.cabecalho.mensagem);
-                            tabela_log("Alterações disponiveis  - " + altRetorno_DTO.cabecalho.mensagem);
+                            DB_Util.gravalog(retorno.cabecalho.mensagem);
+                            tabela_log("Alterações disponiveis  - " + retorno.cabecalho.mensagem);
                         }
                         else
                         {
-                            num += altRetorno_DTO.cabecalho.produtosRetornados;
+                            alteracoes += retorno.cabecalho.produtosRetornados;
                         }
                     }
 
-                    DB_Util.gravalog("Alterações disponiveis - " + num.ToString());
-                    num = 0;
-                    TSLIMENDES_DAL tSLIMENDES_DAL = new TSLIMENDES_DAL(Dal_conexao);
-                    tSLIMENDES_DAL.atuliza_alt(list);
+                    DB_Util.gravalog("Alterações disponiveis - " + alteracoes.ToString());
+                    alteracoes = 0;
+                    TSLIMENDES_DAL tslimendesDal = new TSLIMENDES_DAL(Dal_conexao);
+                    tslimendesDal.atuliza_alt(retornos);
                 }
             }
             catch (Exception ex)
@@ -235,7 +235,7 @@ namespace SincImendes.DAL
                 tabela_log("!Alterados - " + ex.Message);
             }
 
-            return list;
+            return retornos;
         }
 
         public int impostos_alterados_imendes()
@@ -245,29 +245,29 @@ namespace SincImendes.DAL
 
         public STATUS_DTO remove()
         {
-            RETORNO rETORNO = new RETORNO();
-            RDEVENV_DTO rDEVENV_DTO = new RDEVENV_DTO();
-            IMENDES_DAL iMENDES_DAL = new IMENDES_DAL();
+            RETORNO retorno = new RETORNO();
+            RDEVENV_DTO envio = new RDEVENV_DTO();
+            IMENDES_DAL imendesDal = new IMENDES_DAL();
             try
             {
                 for (int i = 0; i < cadastros.Count(); i++)
                 {
-                    CONFIG_DAL cONFIG_DAL = new CONFIG_DAL(Dal_conexao);
-                    CONFIG_DTO cONFIG_DTO = cONFIG_DAL.select_config()[i];
-                    rDEVENV_DTO.dados = new DadosDev_DTO();
-                    rDEVENV_DTO.dados.cnpj = cONFIG_DTO.EMPCNPJ.ToString();
-                    TSLIMENDES_DAL tSLIMENDES_DAL = new TSLIMENDES_DAL(Dal_conexao);
-                    List<RDEV_Produto> lstprod = tSLIMENDES_DAL.listprod_remov();
+                    CONFIG_DAL configDal = new CONFIG_DAL(Dal_conexao);
+                    CONFIG_DTO config = configDal.select_config()[i];
+                    envio.dados = new DadosDev_DTO();
+                    envio.dados.cnpj = config.EMPCNPJ.ToString();
+                    TSLIMENDES_DAL tslimendesDal = new TSLIMENDES_DAL(Dal_conexao);
+                    List<RDEV_Produto> lstprod = tslimendesDal.listprod_remov();
                     DB_Util = new DB_Util();
                     DB_Util.gravalog("Removendo Devolvidos");
-                    List<List<RDEV_Produto>> list = DB_Util.SplitList(lstprod, 100).ToList();
-                    for (int j = 0; j < list.Count; j++)
+                    List<List<RDEV_Produto>> partes = DB_Util.SplitList(lstprod, 100).ToList();
+                    for (int j = 0; j < partes.Count; j++)
                     {
-                        rDEVENV_DTO.dados.produtos = list[j];
-                        RDEVENV_JSON_DTO rDEVENV_JSON_DTO = new RDEVENV_JSON_DTO();
-                        rDEVENV_JSON_DTO.dados = DB_Util.ConverteObjectParaJSon(rDEVENV_DTO.dados);
-                        rETORNO = iMENDES_DAL.Consulta_Operacoes(cONFIG_DTO.IMDUSER.ToString(), cONFIG_DTO.IMDPASS, rDEVENV_DTO.nomeServico, DB_Util.ConverteObjectParaJSon(rDEVENV_JSON_DTO));
-                        DB_Util.gravalog("Remove Devolvidos - " + rETORNO.ret.mensagem);
+                        envio.dados.produtos = partes[j];
+                        RDEVENV_JSON_DTO envioJson = new RDEVENV_JSON_DTO();
+                        envioJson.dados = DB_Util.ConverteObjectParaJSon(envio.dados);
+                        retorno = imendesDal.Consulta_Operacoes(config.IMDUSER.ToString(), config.IMDPASS, envio.nomeServico, DB_Util.ConverteObjectParaJSon(envioJson));
+                        DB_Util.gravalog("Remove Devolvidos - " + retorno.ret.mensagem);
                     }
                 }
             }
@@ -278,41 +278,41 @@ namespace SincImendes.DAL
                 tabela_log("!Remove Devolvidos - " + ex.Message);
             }
 
-            return rETORNO.ret;
+            return retorno.ret;
         }
         public List<Devolvidos_DTO> lista_devolvidos()
         {
-            TSLIMENDES_DAL tSLIMENDES_DAL = new TSLIMENDES_DAL(Dal_conexao);
-            return tSLIMENDES_DAL.listprod_devolvidos();
+            TSLIMENDES_DAL tslimendesDal = new TSLIMENDES_DAL(Dal_conexao);
+            return tslimendesDal.listprod_devolvidos();
         }
 
         public void atualiza_tslc003()
         {
             DB_Util = new DB_Util();
             DB_Util.gravalog("Atualizando impostos validados");
-            TSLIMENDES_DAL tSLIMENDES_DAL = new TSLIMENDES_DAL(Dal_conexao);
-            tSLIMENDES_DAL.atualiza_tslc003();
+            TSLIMENDES_DAL tslimendesDal = new TSLIMENDES_DAL(Dal_conexao);
+            tslimendesDal.atualiza_tslc003();
         }
 
         public string status()
         {
-            IMENDES_DAL iMENDES_DAL = new IMENDES_DAL();
+            IMENDES_DAL imendesDal = new IMENDES_DAL();
             string result = "";
             try
             {
 
                 for (int i = 0; i < cadastros.Count(); i++)
                 {
-                    CONFIG_DAL cONFIG_DAL = new CONFIG_DAL(Dal_conexao);
-                    CONFIG_DTO cONFIG_DTO = cONFIG_DAL.select_config()[i];
-                    RETORNO rETORNO = iMENDES_DAL.Status_Cliente(cONFIG_DTO.IMDUSER.ToString(), cONFIG_DTO.IMDPASS, cONFIG_DTO.EMPCNPJ);
-                    if (rETORNO.ret != null)
+                    CONFIG_DAL configDal = new CONFIG_DAL(Dal_conexao);
+                    CONFIG_DTO config = configDal.select_config()[i];
+                    RETORNO retorno = imendesDal.Status_Cliente(config.IMDUSER.ToString(), config.IMDPASS, config.EMPCNPJ);
+                    if (retorno.ret != null)
                     {
-                        result = rETORNO.ret.mensagem;
+                        result = retorno.ret.mensagem;
                     }
                     else
                     {
-                        result = rETORNO.ExceptionMessage;
+                        result = retorno.ExceptionMessage;
                     }
                 }
             }
@@ -326,25 +326,25 @@ namespace SincImendes.DAL
         public List<Produto_Desc> DESCPRO(string descricao)
         {
 
-            List<Produto_Desc> list = new List<Produto_Desc>();
+            List<Produto_Desc> produtos = new List<Produto_Desc>();
 
-            DescRetorno_DTO descRetorno_DTO = new DescRetorno_DTO();
-            DescEnvio_DTO descEnvio_DTO = new DescEnvio_DTO();
+            DescRetorno_DTO retorno = new DescRetorno_DTO();
+            DescEnvio_DTO envio = new DescEnvio_DTO();
             DB_Util = new DB_Util();
             DB_Util.gravalog("Consultando Descrição de Produto");
-            IMENDES_DAL iMENDES_DAL = new IMENDES_DAL();
+            IMENDES_DAL imendesDal = new IMENDES_DAL();
             try
             {
 
                 for (int i = 0; i < cadastros.Count(); i++)
                 {
-                    CONFIG_DAL cONFIG_DAL = new CONFIG_DAL(Dal_conexao);
-                    CONFIG_DTO cONFIG_DTO = cONFIG_DAL.select_config()[i];
-                    descEnvio_DTO.CNPJ = cONFIG_DTO.EMPCNPJ.ToString();
-                    descEnvio_DTO.DESCRICAO = descricao;
-                    descRetorno_DTO = iMENDES_DAL.Consulta_Operacoes(cONFIG_DTO.IMDUSER.ToString(), cONFIG_DTO.IMDPASS, descEnvio_DTO.nomeServico, DB_Util.ConverteObjectParaJSon(descEnvio_DTO));
-                    list = descRetorno_DTO.produto;
-                    DB_Util.gravalog(descRetorno_DTO.cabecalho.mensagem);
+                    CONFIG_DAL configDal = new CONFIG_DAL(Dal_conexao);
+                    CONFIG_DTO config = configDal.select_config()[i];
+                    envio.CNPJ = config.EMPCNPJ.ToString();
+                    envio.DESCRICAO = descricao;
+                    retorno = imendesDal.Consulta_Operacoes(config.IMDUSER.ToString(), config.IMDPASS, envio.nomeServico, DB_Util.ConverteObjectParaJSon(envio));
+                    produtos = retorno.produto;
+                    DB_Util.gravalog(retorno.cabecalho.mensagem);
                 }
             }
             catch (Exception ex)
@@ -353,21 +353,21 @@ namespace SincImendes.DAL
                 DB_Util.gravalog("!Descrição - " + ex.Message);
             }
 
-            return list;
+            return produtos;
         }
         public int atualiza_config(CONFIG_DTO conf)
         {
-            CONFIG_DAL cONFIG_DAL = new CONFIG_DAL(Dal_conexao);
-            return cONFIG_DAL.atu_config(conf);
+            CONFIG_DAL configDal = new CONFIG_DAL(Dal_conexao);
+            return configDal.atu_config(conf);
         }
         public int reset_status()
         {
-            CONFIG_DAL cONFIG_DAL = new CONFIG_DAL(Dal_conexao);
-            return cONFIG_DAL.reset_status();
+            CONFIG_DAL configDal = new CONFIG_DAL(Dal_conexao);
+            return configDal.reset_status();
         }
         public void simulador()
         {
-            TSLIMENDES_DAL tSLIMENDES_DAL = new TSLIMENDES_DAL(Dal_conexao);
+            TSLIMENDES_DAL tslimendesDal = new TSLIMENDES_DAL(Dal_conexao);
 
             try
             {
@@ -375,9 +375,9 @@ namespace SincImendes.DAL
 
                 for (int i = 0; i < cadastros.Count(); i++)
                 {
-                    CONFIG_DAL cONFIG_DAL = new CONFIG_DAL(Dal_conexao);
-                    CONFIG_DTO cONFIG_DTO = cONFIG_DAL.select_config()[i];
-                    tSLIMENDES_DAL.simulador(cONFIG_DTO);
+                    CONFIG_DAL configDal = new CONFIG_DAL(Dal_conexao);
+                    CONFIG_DTO config = configDal.select_config()[i];
+                    tslimendesDal.simulador(config);
                 }
             }
             catch (Exception ex)
@@ -389,10 +389,10 @@ namespace SincImendes.DAL
 
         public void comparacao()
         {
-            TSLIMENDES_DAL tSLIMENDES_DAL = new TSLIMENDES_DAL(Dal_conexao);
-            List<COMPARACAO_DTO> list = tSLIMENDES_DAL.comparacao_imd();
+            TSLIMENDES_DAL tslimendesDal = new TSLIMENDES_DAL(Dal_conexao);
+            List<COMPARACAO_DTO> comparacoes = tslimendesDal.comparacao_imd();
             LisComp lisComp = new LisComp();
-            lisComp.lista = list;
+            lisComp.lista = comparacoes;
             lisComp.ShowDialog();
             if (lisComp.atualiza)
             {
@@ -402,8 +402,8 @@ namespace SincImendes.DAL
         }
         public void tabela_log(string log)
         {
-            TSLIMENDES_DAL tSLIMENDES_DAL = new TSLIMENDES_DAL(Dal_conexao);
-            tSLIMENDES_DAL.table_log(log);
+            TSLIMENDES_DAL tslimendesDal = new TSLIMENDES_DAL(Dal_conexao);
+            tslimendesDal.table_log(log);
         }
 
         public void tela_log(string log)
