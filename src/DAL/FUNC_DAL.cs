@@ -1,4 +1,3 @@
-using Microsoft.CSharp.RuntimeBinder;
 using SincImendes.DTO;
 using System;
 using System.Collections.Generic;
@@ -19,7 +18,7 @@ namespace SincImendes.DAL
         public FUNC_DAL()
         {
             DB_Util util = new DB_Util();
-            System.Text.StringBuilder conexao = new System.Text.StringBuilder();
+            StringBuilder conexao = new StringBuilder();
             string servidor = ConfigurationManager.AppSettings["server"];
             string usuario = util.DecodeBase64(ConfigurationManager.AppSettings["user"]);
             string senha = util.DecodeBase64(ConfigurationManager.AppSettings["pass"]);
@@ -65,8 +64,7 @@ namespace SincImendes.DAL
                         DB_Util.gravalog("Buscando Impostos Alterados - Selecionando produtos");
                     }
 
-                    CONFIG_DAL configDal = new CONFIG_DAL(Dal_conexao);
-                    CONFIG_DTO config = configDal.select_config()[i];
+                    CONFIG_DTO config = new CONFIG_DAL(Dal_conexao).select_config()[i];
                     envio.cabecalho = new IMPOSTOS_DTO_ENV.Cabecalho();
                     envio.cabecalho.cnpj = config.EMPCNPJ.ToString();
                     envio.cabecalho.cnae = config.CNAE;
@@ -74,11 +72,8 @@ namespace SincImendes.DAL
                     envio.cabecalho.regimeEspecial = config.regexpimd;
                     envio.cabecalho.regimeTrib = config.regtribimd;
                     envio.cabecalho.contribuinte = int.Parse(config.contriimd);
-                    List<string> ufs = new List<string>();
-                    ufs.Add("SP");
-                    envio.uf = ufs;
-                    TSLIMENDES_DAL tslimendesDal = new TSLIMENDES_DAL(Dal_conexao);
-                    produtos = tslimendesDal.listprod_req(status);
+                    envio.uf = new List<string> { "SP" };
+                    produtos = new TSLIMENDES_DAL(Dal_conexao).listprod_req(status);
                     if (status == 0)
                     {
                         DB_Util.gravalog("Buscando Impostos - Produtos Selecionados: " + produtos.Count().ToString() + " - Requisitando");
@@ -94,8 +89,7 @@ namespace SincImendes.DAL
                     for (int j = 0; j < partes.Count; j++)
                     {
                         envio.produto = partes[j];
-                        IMENDES_DAL imendesDal = new IMENDES_DAL();
-                        IMPOSTOS_DTO_RET retorno = imendesDal.IMP_PROD(config.IMDUSER.ToString(), config.IMDPASS, DB_Util.ConverteObjectParaJSon(envio));
+                        IMPOSTOS_DTO_RET retorno = new IMENDES_DAL().IMP_PROD(config.IMDUSER.ToString(), config.IMDPASS, DB_Util.ConverteObjectParaJSon(envio));
 
                         if (retorno.cabecalho.mensagem != "OK")
                         {
@@ -119,8 +113,7 @@ namespace SincImendes.DAL
                     }
                 }
 
-                TSLIMENDES_DAL gravacaoDal = new TSLIMENDES_DAL(Dal_conexao);
-                gravacaoDal.atu_impostos(retornos, produtos);
+                new TSLIMENDES_DAL(Dal_conexao).atu_impostos(retornos, produtos);
             }
             catch (Exception ex)
             {
@@ -151,8 +144,7 @@ namespace SincImendes.DAL
             {
                 for (int i = 0; i < cadastros.Count(); i++)
                 {
-                    CONFIG_DAL configDal = new CONFIG_DAL(Dal_conexao);
-                    CONFIG_DTO config = configDal.select_config()[i];
+                    CONFIG_DTO config = new CONFIG_DAL(Dal_conexao).select_config()[i];
                     envio.dados = config.EMPCNPJ.ToString();
                     DB_Util = new DB_Util();
                     result = imendesDal.Consulta_Operacoes(config.IMDUSER.ToString(), config.IMDPASS, envio.nomeServico, DB_Util.ConverteObjectParaJSon(envio));
@@ -188,8 +180,7 @@ namespace SincImendes.DAL
                 for (int i = 0; i < cadastros.Count(); i++)
                 {
                     int alteracoes = 0;
-                    CONFIG_DAL configDal = new CONFIG_DAL(Dal_conexao);
-                    CONFIG_DTO config = configDal.select_config()[i];
+                    CONFIG_DTO config = new CONFIG_DAL(Dal_conexao).select_config()[i];
                     envio.CNPJ = config.EMPCNPJ.ToString();
                     envio.UF = "SP";
                     if (envio.LIMITE != "0")
@@ -224,8 +215,7 @@ namespace SincImendes.DAL
 
                     DB_Util.gravalog("Alterações disponiveis - " + alteracoes.ToString());
                     alteracoes = 0;
-                    TSLIMENDES_DAL tslimendesDal = new TSLIMENDES_DAL(Dal_conexao);
-                    tslimendesDal.atuliza_alt(retornos);
+                    new TSLIMENDES_DAL(Dal_conexao).atuliza_alt(retornos);
                 }
             }
             catch (Exception ex)
@@ -252,12 +242,10 @@ namespace SincImendes.DAL
             {
                 for (int i = 0; i < cadastros.Count(); i++)
                 {
-                    CONFIG_DAL configDal = new CONFIG_DAL(Dal_conexao);
-                    CONFIG_DTO config = configDal.select_config()[i];
+                    CONFIG_DTO config = new CONFIG_DAL(Dal_conexao).select_config()[i];
                     envio.dados = new DadosDev_DTO();
                     envio.dados.cnpj = config.EMPCNPJ.ToString();
-                    TSLIMENDES_DAL tslimendesDal = new TSLIMENDES_DAL(Dal_conexao);
-                    List<RDEV_Produto> lstprod = tslimendesDal.listprod_remov();
+                    List<RDEV_Produto> lstprod = new TSLIMENDES_DAL(Dal_conexao).listprod_remov();
                     DB_Util = new DB_Util();
                     DB_Util.gravalog("Removendo Devolvidos");
                     List<List<RDEV_Produto>> partes = DB_Util.SplitList(lstprod, 100).ToList();
@@ -282,16 +270,14 @@ namespace SincImendes.DAL
         }
         public List<Devolvidos_DTO> lista_devolvidos()
         {
-            TSLIMENDES_DAL tslimendesDal = new TSLIMENDES_DAL(Dal_conexao);
-            return tslimendesDal.listprod_devolvidos();
+            return new TSLIMENDES_DAL(Dal_conexao).listprod_devolvidos();
         }
 
         public void atualiza_tslc003()
         {
             DB_Util = new DB_Util();
             DB_Util.gravalog("Atualizando impostos validados");
-            TSLIMENDES_DAL tslimendesDal = new TSLIMENDES_DAL(Dal_conexao);
-            tslimendesDal.atualiza_tslc003();
+            new TSLIMENDES_DAL(Dal_conexao).atualiza_tslc003();
         }
 
         public string status()
@@ -303,8 +289,7 @@ namespace SincImendes.DAL
 
                 for (int i = 0; i < cadastros.Count(); i++)
                 {
-                    CONFIG_DAL configDal = new CONFIG_DAL(Dal_conexao);
-                    CONFIG_DTO config = configDal.select_config()[i];
+                    CONFIG_DTO config = new CONFIG_DAL(Dal_conexao).select_config()[i];
                     RETORNO retorno = imendesDal.Status_Cliente(config.IMDUSER.ToString(), config.IMDPASS, config.EMPCNPJ);
                     if (retorno.ret != null)
                     {
@@ -338,8 +323,7 @@ namespace SincImendes.DAL
 
                 for (int i = 0; i < cadastros.Count(); i++)
                 {
-                    CONFIG_DAL configDal = new CONFIG_DAL(Dal_conexao);
-                    CONFIG_DTO config = configDal.select_config()[i];
+                    CONFIG_DTO config = new CONFIG_DAL(Dal_conexao).select_config()[i];
                     envio.CNPJ = config.EMPCNPJ.ToString();
                     envio.DESCRICAO = descricao;
                     retorno = imendesDal.Consulta_Operacoes(config.IMDUSER.ToString(), config.IMDPASS, envio.nomeServico, DB_Util.ConverteObjectParaJSon(envio));
@@ -357,13 +341,11 @@ namespace SincImendes.DAL
         }
         public int atualiza_config(CONFIG_DTO conf)
         {
-            CONFIG_DAL configDal = new CONFIG_DAL(Dal_conexao);
-            return configDal.atu_config(conf);
+            return new CONFIG_DAL(Dal_conexao).atu_config(conf);
         }
         public int reset_status()
         {
-            CONFIG_DAL configDal = new CONFIG_DAL(Dal_conexao);
-            return configDal.reset_status();
+            return new CONFIG_DAL(Dal_conexao).reset_status();
         }
         public void simulador()
         {
@@ -375,8 +357,7 @@ namespace SincImendes.DAL
 
                 for (int i = 0; i < cadastros.Count(); i++)
                 {
-                    CONFIG_DAL configDal = new CONFIG_DAL(Dal_conexao);
-                    CONFIG_DTO config = configDal.select_config()[i];
+                    CONFIG_DTO config = new CONFIG_DAL(Dal_conexao).select_config()[i];
                     tslimendesDal.simulador(config);
                 }
             }
@@ -389,8 +370,7 @@ namespace SincImendes.DAL
 
         public void comparacao()
         {
-            TSLIMENDES_DAL tslimendesDal = new TSLIMENDES_DAL(Dal_conexao);
-            List<COMPARACAO_DTO> comparacoes = tslimendesDal.comparacao_imd();
+            List<COMPARACAO_DTO> comparacoes = new TSLIMENDES_DAL(Dal_conexao).comparacao_imd();
             LisComp lisComp = new LisComp();
             lisComp.lista = comparacoes;
             lisComp.ShowDialog();
@@ -402,8 +382,7 @@ namespace SincImendes.DAL
         }
         public void tabela_log(string log)
         {
-            TSLIMENDES_DAL tslimendesDal = new TSLIMENDES_DAL(Dal_conexao);
-            tslimendesDal.table_log(log);
+            new TSLIMENDES_DAL(Dal_conexao).table_log(log);
         }
 
         public void tela_log(string log)
